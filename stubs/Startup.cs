@@ -1,0 +1,13 @@
+// Stand-in for the startup assembly that the web service serves: it prints the args it was given.
+using System;
+
+namespace Elephant.Startup
+{
+    public class Startup
+    {
+        public void DoStartup(string[] args)
+        {
+            Console.WriteLine("Elephant.Startup.DoStartup: " + string.Join(" ", args));
+        }
+    }
+}
