@@ -1,4 +1,4 @@
-// Stand-in for the startup assembly that the web service serves: it prints the args it was given.
+// Stand-in for the startup assembly that the web service serves.
 using System;
 
 namespace Elephant.Startup

@@ -2,7 +2,6 @@
    a dial-up-only machine, offline until InternetAutodial opens a connection. */
 #include <stdint.h>
 #include <stdio.h>
-#include <string.h>
 
 #define ERROR_BUFFER_TOO_SMALL 603
 #define ERROR_NO_CONNECTION 668
@@ -46,11 +45,7 @@ uint32_t RasEnumConnections(RASCONN *buffer, uint32_t *size, uint32_t *found)
         return ERROR_BUFFER_TOO_SMALL;
     }
     for (uint32_t i = 0; i < count; i++)
-    {
-        memset(&buffer[i], 0, sizeof(RASCONN));
-        buffer[i].dwSize = sizeof(RASCONN);
         buffer[i].hrasconn = connections[i];
-    }
     return 0;
 }
 

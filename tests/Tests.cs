@@ -33,18 +33,19 @@ public class Tests
         return new string[] { output.Result, error.Result };
     }
 
-    static string NewFolder()
+    static XElement Install(string url)
     {
-        return Directory.CreateTempSubdirectory().FullName;
-    }
-
-    static XElement Install(string exe)
-    {
-        string root = NewFolder();
+        string root = Directory.CreateTempSubdirectory().FullName;
         Process.Start("cp", "-r /etc/mono " + root).WaitForExit();
         File.Copy(Path.Combine(Repo, "stubs/security.config"), root + "/mono/4.5/security.config", true);
         File.WriteAllText(root + "/mono/4.5/enterprisesec.config", "");
         File.WriteAllText(root + "/mono/security.config", "");
+        string exe = root + "/Elephant.AppInstaller.exe";
+        File.Copy(Path.Combine(Bin, "Elephant.AppInstaller.exe"), exe);
+        if (url != null)
+        {
+            File.WriteAllText(exe + ".config", "<configuration><appSettings><add key=\"Elephant.AppInstaller.UrlMembership\" value=\"" + url + "\"/></appSettings></configuration>");
+        }
         Finish(Start(root, exe, root));
         return XElement.Load(root + "/mono/4.5/security.config");
     }
@@ -72,19 +73,16 @@ public class Tests
     [Fact]
     public void InstallerAddsStrongNameAndConfiguredUrlGroups()
     {
-        string exe = NewFolder() + "/Elephant.AppInstaller.exe";
-        File.Copy(Path.Combine(Bin, "Elephant.AppInstaller.exe"), exe);
-        File.WriteAllText(exe + ".config", "<configuration><appSettings><add key=\"Elephant.AppInstaller.UrlMembership\" value=\"http://localhost/client/*\"/></appSettings></configuration>");
-        XElement policy = Install(exe);
+        XElement policy = Install("https://localhost/client/*");
         Assert.NotNull(FullTrustCondition(policy, "StrongNameMembershipCondition", "PublicKeyBlob"));
-        Assert.Equal("http://localhost/client/*", FullTrustCondition(policy, "UrlMembershipCondition", "Url"));
+        Assert.Equal("https://localhost/client/*", FullTrustCondition(policy, "UrlMembershipCondition", "Url"));
     }
 
     [Fact]
-    public void InstallerFallsBackToDefaultUrl()
+    public void InstallerDefaultsToHttpsUrlAndRefusesHttpUrl()
     {
-        XElement policy = Install(Path.Combine(Bin, "Elephant.AppInstaller.exe"));
-        Assert.Equal("http://webservice.backupvendor.example/*", FullTrustCondition(policy, "UrlMembershipCondition", "Url"));
+        Assert.Equal("https://webservice.backupvendor.example/*", FullTrustCondition(Install(null), "UrlMembershipCondition", "Url"));
+        Assert.DoesNotContain("UrlMembership", Install("http://localhost/client/*").ToString());
     }
 
     [Fact]
@@ -98,7 +96,7 @@ public class Tests
     [Fact]
     public void LoaderWithoutStartupAssemblyShowsConnectionMessage()
     {
-        Process loader = Start(NewFolder(), Path.Combine(Bin, "Elephant.AppLoader.exe"));
+        Process loader = Start(Directory.CreateTempSubdirectory().FullName, Path.Combine(Bin, "Elephant.AppLoader.exe"));
         Process search = Process.Start("xdotool", "search --sync --onlyvisible --name ^OK$");
         Assert.True(search.WaitForExit(30000) && search.ExitCode == 0, "no message box");
         Assert.False(loader.HasExited);

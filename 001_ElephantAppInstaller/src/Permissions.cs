@@ -35,10 +35,14 @@ namespace Elephant.AppInstaller
 					if(urlMatchCondition!=null)
 					{
 						url = urlMatchCondition + "";
+						if(url.ToLower().StartsWith("http:"))
+						{
+							throw new ConfigurationErrorsException("Elephant.AppInstaller.UrlMembership must not be an http URL.");
+						}
 					}
 					else
 					{
-						url = "http://webservice.backupvendor.example/*";
+						url = "https://webservice.backupvendor.example/*";
 					}
 
 					// Placeholder for the publisher's strong-name public key.
