@@ -128,7 +128,7 @@ class AppLoader
 
         foreach(RasConnection conn in conns)
         {
-            conn.HandUp();
+            conn.HangUp();
         }
     }
 }

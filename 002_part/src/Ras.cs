@@ -28,7 +28,7 @@ namespace Elephant.AppLoader.Ras
             this.handle = handle;
         }
 
-        public void HandUp()
+        public void HangUp()
         {
             RasHangUp(handle);
         }
