@@ -46,14 +46,13 @@ class AppLoader
 				autoDial = true;
 			}
 #endregion
-            AppDomain domain = AppDomain.CurrentDomain;
 
             string startFileName = ConfigurationSettings.AppSettings["Elephant.AppLoader.LoadFrom"];
             string file = string.Empty;
 
             if(startFileName != null)
             {
-                file = startFileName + "";
+                file = startFileName;
             }
             else
             {
